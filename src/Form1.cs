@@ -204,10 +204,8 @@ namespace GetDKP
 			txtWebAddress.Text = ReadFromRegistry(
 				Registry.CurrentUser,RegKey,"WebAddress","");
 
-			// Registry value names are case-insensitive, so "WowPath" here reads the value written
-			// as "WoWPath".
 			txtWoWPath.Text = ReadFromRegistry(
-				Registry.CurrentUser,RegKey,"WowPath","");
+				Registry.CurrentUser,RegKey,"WoWPath","");
 
 			statusBar1.Panels[0].Text = "Ready";
 		}

@@ -21,5 +21,21 @@ namespace GetDKP.Tests
 				form.Close();
 			});
 		}
+
+		[Fact]
+		public void WebAddressAndGamePathAreRemembered()
+		{
+			Driver.OnUiThread(() => {
+				Form1 first = Driver.Start();
+				Driver.Find<TextBox>(first,"txtWebAddress").Text = "http://127.0.0.1:1/kept.php";
+				Driver.Find<TextBox>(first,"txtWoWPath").Text = "/games/kept/Wow.exe";
+				first.Close();
+
+				Form1 second = Driver.Start();
+				Assert.Equal("http://127.0.0.1:1/kept.php",Driver.Find<TextBox>(second,"txtWebAddress").Text);
+				Assert.Equal("/games/kept/Wow.exe",Driver.Find<TextBox>(second,"txtWoWPath").Text);
+				second.Close();
+			});
+		}
 	}
 }
