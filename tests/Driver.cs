@@ -1,6 +1,3 @@
-// The tests share the registry and the UI, so they run one at a time.
-[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
-
 namespace GetDKP.Tests
 {
 	using System;
@@ -56,12 +53,18 @@ namespace GetDKP.Tests
 			timer.Interval = 100;
 			timer.Tick += (sender,e) => {
 				foreach(Form open in Application.OpenForms) {
-					if(open != form && !answered.Contains(open)) {
-						answered.Add(open);
-						captions.Add(open.Text);
-						answer(open);
-						return;
+					if(open == form)
+						continue;
+					// A dialog still open after its answer is given up on, so that no test hangs.
+					if(answered.Contains(open)) {
+						open.DialogResult = DialogResult.Cancel;
+						continue;
 					}
+					answered.Add(open);
+					captions.Add(open.Text);
+					// Answered after this tick, since a dialog that opens another would hold the timer.
+					open.BeginInvoke((MethodInvoker)(() => answer(open)));
+					return;
 				}
 			};
 			timer.Start();
