@@ -36,34 +36,21 @@ namespace GetDKP.Tests
 
 		// The branches of Launch: a missing game starts nothing; a failed download starts the game
 		// with the old list, whether or not the user chose to retry.
-		[Fact]
-		public void EmptyPathWarnsAndStartsNothing()
+		[Theory]
+		[InlineData("")]
+		[InlineData("/nowhere/Wow.exe")]
+		public void MissingGameWarnsAndStartsNothing(string path)
 		{
-			Launch(Driver.Unserved(),"",DialogResult.OK,"Missing path");
+			Launch(Driver.Unserved(),path,DialogResult.OK,"Missing path");
 			Assert.False(File.Exists(GameSign));
 		}
 
-		[Fact]
-		public void PathToNoFileWarnsAndStartsNothing()
+		[Theory]
+		[InlineData(DialogResult.No,"Launching WoW with old dkp data...")]
+		[InlineData(DialogResult.Yes,"Download failed 5 times. Giving up. Launching WoW with old dkp data...")]
+		public void FailedDownloadStartsTheGameWithTheOldList(DialogResult answer,string status)
 		{
-			Launch(Driver.Unserved(),Game+".missing",DialogResult.OK,"Missing path");
-			Assert.False(File.Exists(GameSign));
-		}
-
-		[Fact]
-		public void FailedDownloadAnsweredNoStartsTheGameWithTheOldList()
-		{
-			Assert.Equal("Launching WoW with old dkp data...",
-				Launch(Driver.Unserved(),Game,DialogResult.No,"Error downloading"));
-			Assert.Equal("old list",File.ReadAllText(Driver.LuaFile));
-			Assert.True(File.Exists(GameSign));
-		}
-
-		[Fact]
-		public void FailedRetriesGiveUpAfterFiveAttemptsAndStartTheGame()
-		{
-			Assert.Equal("Download failed 5 times. Giving up. Launching WoW with old dkp data...",
-				Launch(Driver.Unserved(),Game,DialogResult.Yes,"Error downloading"));
+			Assert.Equal(status,Launch(Driver.Unserved(),Game,answer,"Error downloading"));
 			Assert.Equal("old list",File.ReadAllText(Driver.LuaFile));
 			Assert.True(File.Exists(GameSign));
 		}
