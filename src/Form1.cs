@@ -221,12 +221,12 @@ namespace GetDKP
 
 			try {
 				DownloadLua(txtWebAddress.Text,luaPath);
+				statusBar1.Panels[0].Text = "Finished downloading: "+luaPath;
 			} catch(Exception ex) {
+				statusBar1.Panels[0].Text = "Download failed.";
 				MessageBox.Show(ex.ToString(),"Error downloading",
 					MessageBoxButtons.OK,MessageBoxIcon.Error);
 			}
-
-			statusBar1.Panels[0].Text = "Finished downloading: "+luaPath;
 		}
 
 		private void DownloadLua(string webAddress,string destFile) {
