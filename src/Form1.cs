@@ -233,20 +233,26 @@ namespace GetDKP
 			WebClient client = new WebClient();
 			Stream stream = client.OpenRead(webAddress);
 			StreamReader reader = new StreamReader(stream);
-		
-			string html_string = reader.ReadToEnd();
-
-			// Cleanup
-			stream.Close();
+			string html_string;
+			try {
+				html_string = reader.ReadToEnd();
+			} finally {
+				// Cleanup
+				stream.Close();
+				client.Dispose();
+			}
 
 			// Write the result to the target file
 			if(html_string != null && html_string != "") {
 				// Reached only with non-empty text, so an empty response leaves the previous file
 				// untouched; CreateText replaces any existing content.
 				StreamWriter sw = File.CreateText(destFile);
-				sw.Write(html_string);
-				sw.Flush();
-				sw.Close();
+				try {
+					sw.Write(html_string);
+					sw.Flush();
+				} finally {
+					sw.Close();
+				}
 			} else 
 				throw new Exception("Web download returned null string.");
 		}
@@ -282,6 +288,10 @@ namespace GetDKP
 				throw new Exception("Null Reference");
 			} catch(UnauthorizedAccessException) {
 				throw new Exception("Unauthorized Access");
+			} finally {
+				// The hive stays open; the subkeys opened above are closed.
+				for(int i=1;i<loc.Length;i++)
+					loc[i].Close();
 			}
 		}
 
@@ -296,13 +306,19 @@ namespace GetDKP
 			// A missing subkey anywhere along the path returns DefaultValue; the value is read
 			// only at the last level, and GetValue falls back to DefaultValue when the name is
 			// absent.
-			for(int i=0;i<pathElements.Length;i++) {
-				loc[i+1] = loc[i].OpenSubKey(pathElements[i]);
-				if(loc[i+1]==null)
-					return DefaultValue;
-				if(i==pathElements.Length-1) {
-					str = (String)loc[i+1].GetValue(KeyName,DefaultValue);
+			try {
+				for(int i=0;i<pathElements.Length;i++) {
+					loc[i+1] = loc[i].OpenSubKey(pathElements[i]);
+					if(loc[i+1]==null)
+						return DefaultValue;
+					if(i==pathElements.Length-1) {
+						str = (String)loc[i+1].GetValue(KeyName,DefaultValue);
+					}
 				}
+			} finally {
+				// The hive stays open; the subkeys opened above are closed.
+				for(int i=1;i<loc.Length && loc[i]!=null;i++)
+					loc[i].Close();
 			}
 			return str;
 		}
